@@ -10,7 +10,7 @@ namespace IxriRia
     {
         public Credentials credentials;
         private static readonly String USER_AGENT = "puship-java-1.2.2";
-        private static readonly String API_URL = "http://puship.cloudapp.net/ServiceAPIAuth/PushipAPI.svc/";
+        private static readonly String API_URL = Environment.GetEnvironmentVariable("IXRIRIA_API_URL") ?? "http://puship.cloudapp.net/ServiceAPIAuth/PushipAPI.svc/";
         public string AppId = "";
         public CoreApi(String AppId, Credentials credentials)
         {
