@@ -66,11 +66,12 @@ class Handler(BaseHTTPRequestHandler):
         self.reply(200, 'application/json', json.dumps({'d': CALLS[call](form)}))
 
     def reply(self, status, kind, text):
+        data = text.encode()
         self.send_response(status)
         self.send_header('Content-Type', kind)
-        self.send_header('Content-Length', str(len(text.encode())))
+        self.send_header('Content-Length', str(len(data)))
         self.end_headers()
-        self.wfile.write(text.encode())
+        self.wfile.write(data)
 
 
 HTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()

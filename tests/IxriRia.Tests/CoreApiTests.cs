@@ -20,7 +20,7 @@ namespace IxriRia.Tests
         [Fact]
         public async Task ChecksAppIdAndCredentials()
         {
-            Exception e = await Assert.ThrowsAsync<Exception>(() => new CoreApi("", new Credentials("UserTest", "<PASSWORD>")).GetDevices());
+            Exception e = await Assert.ThrowsAsync<Exception>(() => new CoreApi("", api.credentials).GetDevices());
             Assert.Equal("AppId cannot be null.", e.Message);
             e = await Assert.ThrowsAsync<Exception>(() => new CoreApi("<APP_ID>", null).GetDevices());
             Assert.Equal("Credentials cannot be null.", e.Message);
