@@ -34,8 +34,8 @@ namespace IxriRia
             String url = API_URL.ToString() + method;
 
             // Create the request and form data
-            HttpClient httpClient = new HttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, url);
+            using HttpClient httpClient = new HttpClient();
+            using var request = new HttpRequestMessage(HttpMethod.Post, url);
             List<KeyValuePair<string, string>> data = new List<KeyValuePair<string, string>>();
             data.Add(new KeyValuePair<string, string>("AppId", AppId));
             foreach (KeyValuePair<String, Object> item in param)
@@ -64,7 +64,7 @@ namespace IxriRia
             request.Headers.Add("Accept-Language", "en-US,en;q=0.5");
 
             // Execute http request
-            var response = await httpClient.SendAsync(request);
+            using var response = await httpClient.SendAsync(request);
             String vr = await response.Content.ReadAsStringAsync();
             
             JObject result = JObject.Parse(vr);
