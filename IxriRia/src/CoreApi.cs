@@ -31,7 +31,7 @@ namespace IxriRia
         }
         public async Task<JObject> sendPosthttp(string method, Dictionary<String, Object> param)
         {
-            String url = API_URL.ToString() + method;
+            String url = API_URL + method;
 
             // Create the request and form data
             using HttpClient httpClient = new HttpClient();
@@ -40,12 +40,11 @@ namespace IxriRia
             data.Add(new KeyValuePair<string, string>("AppId", AppId));
             foreach (KeyValuePair<String, Object> item in param)
             {
-                String val = string.Empty;
+                String val;
                 IEnumerable<string> arr = item.Value as IEnumerable<string>;
                 if (arr != null)
                 {
-                    JArray JsonArr = new JArray(arr);
-                    val = JsonArr.ToString();
+                    val = new JArray(arr).ToString();
                 }
                 else
                 {
@@ -53,11 +52,10 @@ namespace IxriRia
                 }
                 data.Add(new KeyValuePair<string, string>(item.Key, val));
             }
-            var formUrlEncodedContent = new FormUrlEncodedContent(data);
-            request.Content = formUrlEncodedContent;
+            request.Content = new FormUrlEncodedContent(data);
 
             String Cred = credentials.Username + ":" + credentials.Password;
-            String Auth = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Cred));
+            String Auth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Cred));
 
             request.Headers.Add("Authorization", Auth);
             request.Headers.Add("User-Agent", USER_AGENT);
@@ -65,10 +63,8 @@ namespace IxriRia
 
             // Execute http request
             using var response = await httpClient.SendAsync(request);
-            String vr = await response.Content.ReadAsStringAsync();
-            
-            JObject result = JObject.Parse(vr);
-            return result;
+            String responseText = await response.Content.ReadAsStringAsync();
+            return JObject.Parse(responseText);
         }
         public async Task<JArray> GetDevices()
         {
